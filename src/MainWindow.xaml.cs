@@ -976,6 +976,8 @@ namespace Easy_Backup_Builder
             {
                 AufgabenCollection.Remove(((System.Windows.Controls.MenuItem)sender).CommandParameter as Aufgabe);
             }
+            // The IDs are the indexes that the backup queue uses, as LadeAufgaben numbers them.
+            for (int i = 0; i < AufgabenCollection.Count; i++) AufgabenCollection[i].ID = i;
             SaveJob();
         }
         private void SyncContextMenu_Click(object sender, RoutedEventArgs e)

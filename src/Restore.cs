@@ -82,7 +82,7 @@ namespace Easy_Backup_Builder
                    {
                        Dateiliste DL = new Dateiliste();
                        DL.Datei = e.FileName;
-                       DL.IsDir = true;
+                       DL.IsDir = e.IsDirectory;
                        DateiListe.Add(DL);
                    }
 
@@ -354,8 +354,9 @@ namespace Easy_Backup_Builder
                 // other name.
                 string[] pfadTeile = Eintrag.Datei.Split('/');
 
-                foreach (string name in pfadTeile)
+                for (int teil = 0; teil < pfadTeile.Length; teil++)
                 {
+                    string name = pfadTeile[teil];
                     // If several children share a name, pos ends on the last one.
                     int pos = -1;
                     int i = 0;
@@ -369,14 +370,14 @@ namespace Easy_Backup_Builder
                     if (pos == -1)
                     {
                         // Every node created here gets the full entry name as Path. If
-                        // "docs/a.txt" comes first, the node "docs" also gets Path "docs/a.txt". A
-                        // name without a dot counts as a directory, and Save_Helper skips such
-                        // nodes.
+                        // "docs/a.txt" comes first, the node "docs" also gets Path "docs/a.txt". Every
+                        // part but the last is a directory, and so is the last one of a directory
+                        // entry; Save_Helper skips such nodes.
                         Item NeuerEintrag = new Item
                         {
                             Name = name,
                             Path = Eintrag.Datei,
-                            isDir = (!name.Contains(".")),
+                            isDir = (teil < pfadTeile.Length - 1 || Eintrag.IsDir),
                             isChecked = false,
                             IsNodeExpanded = false,
                             Items = new List<Item>() 
