@@ -2,18 +2,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Usb.Events;
 
 namespace Easy_Backup_Builder
 {
     /// <summary>
-    /// Interaktionslogik für job.xaml: a new backup job or the job being edited. The window only
-    /// fills its controls from the job; the callers read the controls back after OK.
+    /// Interaktionslogik für job.xaml: a new backup job or the job being edited. The window fills
+    /// its controls from the job and takes the serial number of a USB device plugged in while it
+    /// is open; the callers read the controls back after OK.
     /// </summary>
     public partial class job : MahApps.Metro.Controls.MetroWindow
     {
+        private readonly UsbEventWatcher usbEventWatcher = new UsbEventWatcher(true, false);
+
         public job(Aufgabe tx)
         {
             InitializeComponent();
+
+            usbEventWatcher.UsbDeviceAdded += (_, device) =>
+            {
+                this.Dispatcher.Invoke(() => lb_USB.Content = device.SerialNumber);
+            };
+            Closed += (_, __) => usbEventWatcher.Dispose();
 
             tb_Bezeichung.Text = tx.Name;
             foreach (string ordner in tx.Liste_Ordner) lb_Auswahl.Items.Add(ordner);

@@ -19,7 +19,7 @@ namespace Usb.Events
         event EventHandler<string> UsbDriveEjected;
     }
 
-    public class UsbEventWatcher : IUsbEventWatcher
+    public class UsbEventWatcher : IUsbEventWatcher, IDisposable
     {
         public UsbEventWatcher(bool startImmediately, bool reportConnectedDevices)
         {
@@ -29,5 +29,9 @@ namespace Usb.Events
         public event EventHandler<UsbDevice> UsbDeviceRemoved { add { } remove { } }
         public event EventHandler<string> UsbDriveMounted { add { } remove { } }
         public event EventHandler<string> UsbDriveEjected { add { } remove { } }
+
+        public void Dispose()
+        {
+        }
     }
 }
