@@ -443,8 +443,11 @@ namespace Easy_Backup_Builder
         private void Log(string text, bool wichtig = false)
         {
             text = System.DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " " + text;
-            logdatei.Add(text);
-            if (logdatei.Count > 500) logdatei.RemoveAt(0);
+            lock (logdatei)
+            {
+                logdatei.Add(text);
+                if (logdatei.Count > 500) logdatei.RemoveAt(0);
+            }
             Console.WriteLine(text);
             if (wichtig)
             {
@@ -528,6 +531,12 @@ namespace Easy_Backup_Builder
             sp.Children.Add(tasten_icons);
             btn_sync_all.Title = Easy_Backup_Builder.Properties.Resources.Synchronisieren_Button;
             btn_sync_all.Content = sp;
+            // A failure that Bw_DoWork did not catch, such as a missing target folder.
+            if (e.Error != null)
+            {
+                FEHLER = 1;
+                FEHLER_Meldung = e.Error.Message;
+            }
             if (FEHLER > 0)
             {
                 if (LANG_DE)
@@ -588,39 +597,20 @@ namespace Easy_Backup_Builder
             FEHLER = 0;
             FEHLER_Meldung = "";
             aktuellerJob = (int)e.Argument;
+            if (aktuellerJob >= AufgabenCollection.Count) return;
             Log((LANG_DE ? "Backup wird ausgeführt: " : "Starting Backup: ") + AufgabenCollection[aktuellerJob].Name, wichtig: true);
-            if (aktuellerJob > AufgabenCollection.Count) return;
             AufgabenCollection[aktuellerJob].Status = "Backup...";
             using (Ionic.Zip.ZipFile zip0 = new Ionic.Zip.ZipFile())
             {
                 string BackupName = AufgabenCollection[aktuellerJob].Zielordner;
                 if (!(BackupName.EndsWith(@"\"))) BackupName += @"\";
                 BackupName += "Easy-Backup-Builder " + AufgabenCollection[aktuellerJob].Name + " " + System.DateTime.Now.ToString("dd.MM.yyyy HH.mm.ss") + ".zip";
-                if (AufgabenCollection[aktuellerJob].Menge_AlteBackups > 0) AufgabenCollection[aktuellerJob].Liste_AlteBackups.Add(BackupName);
                 Log("Create backup: " + BackupName);
                 foreach (string delFiles in Directory.GetFiles(AufgabenCollection[aktuellerJob].Zielordner, "DotNetZip-*.tmp"))
                 {
                     Log((LANG_DE ? "Abgebrochene Datensicherung wird gelöscht: " : "Delete aborted backup file: ") + delFiles, wichtig: true);
                     File.Delete(delFiles);
                 }
-                if (AufgabenCollection[aktuellerJob].Liste_AlteBackups.Count > AufgabenCollection[aktuellerJob].Menge_AlteBackups)
-                {
-                    while (AufgabenCollection[aktuellerJob].Liste_AlteBackups.Count > AufgabenCollection[aktuellerJob].Menge_AlteBackups)
-                    {
-                        try
-                        {
-                            Log((LANG_DE ? "Alte Datensicherung wird gelöscht: " : "Delete old backup file: ") + AufgabenCollection[aktuellerJob].Liste_AlteBackups[0], wichtig: true);
-                            File.Delete(AufgabenCollection[aktuellerJob].Liste_AlteBackups[0]);
-                        }
-                        catch (Exception ex)
-                        {
-                            Log("Error delete backup: " + ex.Message);
-                        }
-                        AufgabenCollection[aktuellerJob].Liste_AlteBackups.RemoveAt(0);
-                    }
-                }
-
-                SaveJob();
 
                 zip0.AddProgress += Zip_AddProgress;
                 zip0.ReadProgress += Zip_ReadProgress;
@@ -689,6 +679,29 @@ namespace Easy_Backup_Builder
                     FEHLER = 1;
                     FEHLER_Meldung = ex.Message;
                     e.Cancel = true;
+                }
+                // Only an archive that was written counts toward the old backups kept.
+                if (File.Exists(BackupName))
+                {
+                    if (AufgabenCollection[aktuellerJob].Menge_AlteBackups > 0) AufgabenCollection[aktuellerJob].Liste_AlteBackups.Add(BackupName);
+                    if (AufgabenCollection[aktuellerJob].Liste_AlteBackups.Count > AufgabenCollection[aktuellerJob].Menge_AlteBackups)
+                    {
+                        while (AufgabenCollection[aktuellerJob].Liste_AlteBackups.Count > AufgabenCollection[aktuellerJob].Menge_AlteBackups)
+                        {
+                            try
+                            {
+                                Log((LANG_DE ? "Alte Datensicherung wird gelöscht: " : "Delete old backup file: ") + AufgabenCollection[aktuellerJob].Liste_AlteBackups[0], wichtig: true);
+                                File.Delete(AufgabenCollection[aktuellerJob].Liste_AlteBackups[0]);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log("Error delete backup: " + ex.Message);
+                            }
+                            AufgabenCollection[aktuellerJob].Liste_AlteBackups.RemoveAt(0);
+                        }
+                    }
+
+                    SaveJob();
                 }
                 if (zip0.Entries.Count < 1)
                 {
@@ -976,6 +989,14 @@ namespace Easy_Backup_Builder
             {
                 AufgabenCollection.Remove(((System.Windows.Controls.MenuItem)sender).CommandParameter as Aufgabe);
             }
+            // Queued backups keep their jobs: the removed job's index is dropped, the others move
+            // with the renumbering below, so no queued index points past the list.
+            List<int> offen = new List<int>();
+            foreach (int alt in offeneAufgaben)
+            {
+                for (int i = 0; i < AufgabenCollection.Count; i++) if (AufgabenCollection[i].ID == alt) offen.Add(i);
+            }
+            offeneAufgaben = offen;
             // The IDs are the indexes that the backup queue uses, as LadeAufgaben numbers them.
             for (int i = 0; i < AufgabenCollection.Count; i++) AufgabenCollection[i].ID = i;
             SaveJob();
@@ -1342,7 +1363,7 @@ namespace Easy_Backup_Builder
         {
             PAUSE_DIALOG = true;
             Info info = new Info();
-            info.logbox.Text = String.Join(Environment.NewLine, logdatei);
+            lock (logdatei) info.logbox.Text = String.Join(Environment.NewLine, logdatei);
             info.ShowDialog();
             PAUSE_DIALOG = false;
         }
@@ -1392,7 +1413,7 @@ namespace Easy_Backup_Builder
             try
             {
                 StreamWriter writer = new StreamWriter(Logdatei);
-                logdatei.ForEach(writer.WriteLine);
+                lock (logdatei) logdatei.ForEach(writer.WriteLine);
                 writer.Close();
             }
             catch (Exception ex2)

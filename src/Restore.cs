@@ -69,7 +69,8 @@ namespace Easy_Backup_Builder
             controller.Minimum = 0;
             controller.SetCancelable(true);
 
-            await Task.Run(() =>
+            string Fehler = "";
+            Task laden = Task.Run(() =>
            {
 
 
@@ -96,8 +97,24 @@ namespace Easy_Backup_Builder
                   return i;
               });
            });
+            try
+            {
+                await laden;
+            }
+            catch (Exception ex)
+            {
+                // No readable zip archive: without a tree every button returns early.
+                items = null;
+                DataContext = null;
+                Fehler = ex.Message;
+            }
 
             await controller.CloseAsync();
+
+            if (Fehler != "")
+            {
+                _ = await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (LANG_DE) ? "Fehler" : "Error", Fehler, MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
+            }
 
         }
 
@@ -240,9 +257,10 @@ namespace Easy_Backup_Builder
                            }
                            catch (Exception ex)
                            {
-                               // Other errors are only written to the console and the next file is
-                               // tried. A wrong password stops all remaining files.
+                               // Other errors are shown at the end and the next file is tried. A
+                               // wrong password stops all remaining files.
                                System.Console.WriteLine(ex.Message);
+                               ErrorMSG = ex.Message;
 
                                if (ex is BadPasswordException)
                                {
