@@ -346,7 +346,7 @@ namespace Easy_Backup_Builder
                 Log("Auto backup: " + AufgabenCollection[JobIndex].Name, wichtig: true);
             }
             var notificationManager = new NotificationManager();
-            notificationManager.Show("Easy Backup Builder", "Automatische Datensicherung: " + AufgabenCollection[JobIndex].Name, autoHideTime: 2, onClick: () => SomeAction());
+            notificationManager.Show("Easy Backup Builder", "Automatische Datensicherung: " + AufgabenCollection[JobIndex].Name, autoHideTime: 2, onClick: () => FensterWiederherstellen());
             if (!offeneAufgaben.Contains(JobIndex))
             {
                 offeneAufgaben.Add(JobIndex);
@@ -413,11 +413,11 @@ namespace Easy_Backup_Builder
                                 var notificationManager = new NotificationManager();
                                 if (LANG_DE)
                                 {
-                                    notificationManager.Show("Easy Backup Builder", "Automatische Datensicherung: " + AufgabenCollection[i].Name, autoHideTime: 2, onClick: () => SomeAction());
+                                    notificationManager.Show("Easy Backup Builder", "Automatische Datensicherung: " + AufgabenCollection[i].Name, autoHideTime: 2, onClick: () => FensterWiederherstellen());
                                 }
                                 else
                                 {
-                                    notificationManager.Show("Easy Backup Builder", "Automatic backup: " + AufgabenCollection[i].Name, autoHideTime: 2, onClick: () => SomeAction());
+                                    notificationManager.Show("Easy Backup Builder", "Automatic backup: " + AufgabenCollection[i].Name, autoHideTime: 2, onClick: () => FensterWiederherstellen());
                                 }
                                 offeneAufgaben.Add(i);
                             }
@@ -480,12 +480,12 @@ namespace Easy_Backup_Builder
                 if (LANG_DE)
                 {
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Testphase beendet!  Wenn Ihnen das Programm gefällt, können Sie es gerne unter https://www.backup-vendor.example/ erwerben.", autoHideTime: 2, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Testphase beendet!  Wenn Ihnen das Programm gefällt, können Sie es gerne unter https://www.backup-vendor.example/ erwerben.", autoHideTime: 2, onClick: () => FensterWiederherstellen());
                 }
                 else
                 {
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Test phase finished! If you like Backup Builder, you can buy it on https://www.backup-vendor-intl.example/ .", autoHideTime: 2, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Test phase finished! If you like Backup Builder, you can buy it on https://www.backup-vendor-intl.example/ .", autoHideTime: 2, onClick: () => FensterWiederherstellen());
                 }
                 return;
             }
@@ -543,13 +543,13 @@ namespace Easy_Backup_Builder
                 {
                     Log("Fehler Backup " + AufgabenCollection[aktuellerJob].Name + ": " + FEHLER_Meldung, wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup fehlerhaft\n\n" + FEHLER_Meldung, autoHideTime: 2, type: NotificationType.Warning, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup fehlerhaft\n\n" + FEHLER_Meldung, autoHideTime: 2, type: NotificationType.Warning, onClick: () => FensterWiederherstellen());
                 }
                 else
                 {
                     Log("Error backup " + AufgabenCollection[aktuellerJob].Name + ": " + FEHLER_Meldung, wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Backup: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup erroneous\n\n" + FEHLER_Meldung, autoHideTime: 2, type: NotificationType.Warning, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Backup: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup erroneous\n\n" + FEHLER_Meldung, autoHideTime: 2, type: NotificationType.Warning, onClick: () => FensterWiederherstellen());
                 }
             }
             else if (e.Cancelled)
@@ -559,13 +559,13 @@ namespace Easy_Backup_Builder
                 {
                     Log("Backup " + AufgabenCollection[aktuellerJob].Name + ": abgebrochen durch Benutzer", wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup unterbrochen", autoHideTime: 2, type: NotificationType.Information, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup unterbrochen", autoHideTime: 2, type: NotificationType.Information, onClick: () => FensterWiederherstellen());
                 }
                 else
                 {
                     Log("Backup " + AufgabenCollection[aktuellerJob].Name + ": canceled by user", wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Backup: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup canceled by user", autoHideTime: 2, type: NotificationType.Information, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Backup: " + AufgabenCollection[aktuellerJob].Name + "\n\nBackup canceled by user", autoHideTime: 2, type: NotificationType.Information, onClick: () => FensterWiederherstellen());
                 }
             }
             else
@@ -576,13 +576,13 @@ namespace Easy_Backup_Builder
                 {
                     Log("Backup " + AufgabenCollection[aktuellerJob].Name + " vollständig", wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nfertiggestellt", autoHideTime: 2, type: NotificationType.Success, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\nfertiggestellt", autoHideTime: 2, type: NotificationType.Success, onClick: () => FensterWiederherstellen());
                 }
                 else
                 {
                     Log("Backup " + AufgabenCollection[aktuellerJob].Name + " complete", wichtig: true);
                     var notificationManager = new NotificationManager();
-                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\ncomplete", autoHideTime: 2, type: NotificationType.Success, onClick: () => SomeAction());
+                    notificationManager.Show("Easy Backup Builder", "Datensicherung: " + AufgabenCollection[aktuellerJob].Name + "\n\ncomplete", autoHideTime: 2, type: NotificationType.Success, onClick: () => FensterWiederherstellen());
                 }
             }
             if (offeneAufgaben.Count > 0)
@@ -855,7 +855,7 @@ namespace Easy_Backup_Builder
             else AufgabenCollection[aktuellerJob].Status = ((LANG_DE ? "Hinzugefügt: " : "Adding: ") + e.EntriesTotal.ToString());
         }
 
-        private void SomeAction()
+        private void FensterWiederherstellen()
         {
             this.WindowState = System.Windows.WindowState.Normal;
         }
