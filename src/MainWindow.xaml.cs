@@ -1160,7 +1160,6 @@ namespace Easy_Backup_Builder
             try
             {
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.ObservableCollection<Aufgabe>));
-                System.Collections.ObjectModel.ObservableCollection<Aufgabe> newData = new System.Collections.ObjectModel.ObservableCollection<Aufgabe>();
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(Aufgabendatei))
                 {
                     var data = serializer.Deserialize(reader);

@@ -92,9 +92,7 @@ namespace Easy_Backup_Builder
                items = provider.GetItems(DateiListe, job, ZIP_Dateiname);
                Dispatcher.Invoke(() =>
               {
-                  var i = items;
-                  DataContext = i;
-                  return i;
+                  DataContext = items;
               });
            });
             try
@@ -221,10 +219,8 @@ namespace Easy_Backup_Builder
                    zip.Password = Password;
                    zip.ExtractProgress += Zip_ExtractProgress;
                    Boolean Stop = false;
-                   int i = 0, anzahl = 0;
-
-                   i = 0;
-                   anzahl = Entpacken.Count();
+                   int i = 0;
+                   int anzahl = Entpacken.Count();
                    foreach (string Datei in Entpacken)
                    {
                        i++;
@@ -360,7 +356,7 @@ namespace Easy_Backup_Builder
             };
             Items.Add(rootItem);
 
-            Item treeViewItem = new Item();
+            Item treeViewItem;
 
             foreach (Dateiliste Eintrag in DateiListe)
             {
